@@ -1,0 +1,448 @@
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
+using System;
+using System.Reflection;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using PlatformUtilsMgd;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+using System.Xml;
+using System.Windows;
+using Autodesk.Windows;
+
+namespace PitISRevitInterfaceAddin
+{
+    [Transaction(TransactionMode.Manual)]
+    [Regeneration(RegenerationOption.Manual)]
+    public class PIT_AppContainer : IExternalApplication
+    {
+        /// <summary>
+        /// Used to find the add-in's own ribbon tab on first use; must match the tab title exactly.
+        /// </summary>
+        static string sm_cTabName = "pit - FM";
+        public static PitMgdNativeBridge.CBridgeMgdEnd sm_BridgeMgdEnd = null;
+        public static IPitPlatformUtilsMgd sm_RvtUtils = null;
+        public static AddInCommandBinding colorSchemesCmdBind = null;
+        private static UIControlledApplication sm_cachedUiCtrApp;
+        private static UIApplication sm_cachedUiApp;
+        
+        public static Guid sm_aID;
+
+        /// <summary>
+        /// Case-insensitive keys, so assembly names differing only in case count as the same.
+        /// </summary>
+        private static Dictionary<string, Assembly> _assemblies =
+        new Dictionary<string, Assembly>(StringComparer.OrdinalIgnoreCase);
+
+        /*Eventhandler to resolve all dll content*/
+        public static Assembly ResolveEventHandler_RevitUtilsMgd(object sender, ResolveEventArgs args)
+        {
+            
+            // Resolver for assemblies the host cannot find on its own.
+            var an = new AssemblyName(args.Name);
+            Assembly thisAssembly = null;
+
+            try
+            {
+                // The handler is detached while calling Assembly.Load, so a failing load cannot
+                // re-enter this method and recurse; it is attached again on both paths.
+                AppDomain.CurrentDomain.AssemblyResolve -= ResolveEventHandler_RevitUtilsMgd;
+                thisAssembly = Assembly.Load(an);
+                AppDomain.CurrentDomain.AssemblyResolve += ResolveEventHandler_RevitUtilsMgd;
+            }
+            catch (Exception)
+            {
+                AppDomain.CurrentDomain.AssemblyResolve += ResolveEventHandler_RevitUtilsMgd;
+                thisAssembly = null;
+            }
+  
+            // Only names containing "pit" get the fallback search, first among loaded assemblies
+            // by file path, then in this add-in's own folder.
+            if (an.Name.ToLower().Contains("pit") && thisAssembly == null)
+            {
+                string dllname = an.Name.ToLower() + ".dll";
+
+                List<Assembly> assemblyList = new List<Assembly>();
+                assemblyList.AddRange(AppDomain.CurrentDomain.GetAssemblies());
+
+                thisAssembly = assemblyList.Find(a => a.Location.ToLower().Contains(dllname));
+                
+                if (thisAssembly == null)
+                {
+                    string assdir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + dllname;
+                    if (File.Exists(assdir))
+                    {
+                        thisAssembly = Assembly.LoadFile(assdir);
+                    }
+                }
+            }
+
+            if (thisAssembly != null)
+            {
+                // Referenced assemblies are loaded eagerly so later type lookups do not hit the
+                // resolver again.
+                LoadReferencedAssembly(thisAssembly);
+            }
+            
+            return thisAssembly;
+        }
+
+        /// <summary>
+        /// Walks the reference tree depth first; an assembly already loaded under the same full
+        /// name stops that branch, which also ends cycles.
+        /// </summary>
+        public static void LoadReferencedAssembly(Assembly assembly )
+        {
+            foreach (var name in assembly.GetReferencedAssemblies())
+            {
+                try
+                {
+                    if (!AppDomain.CurrentDomain.GetAssemblies().Any(a => a.FullName == name.FullName))
+                    {
+                        LoadReferencedAssembly(Assembly.Load(name));
+                    }
+                }
+                catch (Exception)
+                {
+                }    
+            }
+
+        }
+
+        public Result OnStartup(UIControlledApplication uiCtrApp)
+        {
+            sm_cachedUiCtrApp = uiCtrApp;
+            // Kept so the initialized handler can tell this add-in's event from others'.
+            sm_aID = uiCtrApp.ActiveAddInId.GetGUID();
+            try
+            {
+                // The resolver must be in place before any bridge or utility type is touched.
+                AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(ResolveEventHandler_RevitUtilsMgd);
+
+                foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    LoadReferencedAssembly(a);
+                }
+
+                // Real setup is deferred until the host has finished starting, when the UI
+                // application is available.
+                sm_cachedUiCtrApp.ControlledApplication.ApplicationInitialized += new EventHandler<Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs>(ControlledApplication_ApplicationInitialized);
+            
+                return Result.Succeeded;
+            }
+            catch (Exception e )
+            {
+                System.Windows.Forms.MessageBox.Show(e.ToString());
+                return Result.Failed;
+            }    
+
+        }
+
+        public void sm_cachedUiCtrApp_DialogBoxShowing(Object sender, DialogBoxShowingEventArgs e)
+        {
+                UIApplication uiapp = sender as UIApplication;
+
+                foreach (System.Windows.Window w in System.Windows.Application.Current.Windows)
+                {
+                    string title = w.Title;
+                }
+
+            return;
+        }
+
+        //IExternalApplication member to handle Revit stop
+        public Result OnShutdown(UIControlledApplication uictrApp)
+        {
+            try
+            {
+                // The bridge is shut down in reverse order of its startup: apps, then framework,
+                // then bridge itself.
+                if (sm_BridgeMgdEnd != null)
+                {
+                    sm_BridgeMgdEnd.UnloadApps();
+                    sm_BridgeMgdEnd.ShutdownFramework();
+                    sm_BridgeMgdEnd.Shutdown();
+                    sm_BridgeMgdEnd.Dispose();
+
+                }
+
+                // Removes the handler in case initialization never completed and it was still
+                // attached.
+                sm_cachedUiCtrApp.ControlledApplication.ApplicationInitialized -= ControlledApplication_ApplicationInitialized;
+
+                return Result.Succeeded;
+            }
+            catch (Exception)
+            {
+                return Result.Failed;
+            }
+        }
+
+
+        private void ControlledApplication_ApplicationInitialized(
+            object sender, Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs e)
+        {
+            Autodesk.Revit.ApplicationServices.Application revitapp = sender as Autodesk.Revit.ApplicationServices.Application;
+            Guid appcurrentid = revitapp.ActiveAddInId.GetGUID();
+
+            // Only runs setup when the event carries this add-in's own id.
+            if (sm_aID.Equals(appcurrentid))
+            {
+                try
+                {
+                    sm_cachedUiApp = new UIApplication(revitapp);
+
+                    // Init Revit Utilities based on Revit UIApplication
+                    sm_RvtUtils = PlatformUtilsMgdFactory.GetPlatformUtilsMgd(sm_cachedUiApp);
+
+                    //Read version of Revit Interface
+                    sm_RvtUtils.GetPitISRevitInterfaceVersion();
+
+                    // Config and data files must be in the user folder before the language file is
+                    // read and the bridge starts.
+                    PatchMappingFiles();
+
+
+                    //Read current Language Strings
+                    UILanguageStrings.ReadLanguageFile();
+
+                    // Bridge start order is init, framework, then apps; shutdown undoes it in
+                    // reverse.
+                    sm_BridgeMgdEnd = PitMgdNativeBridge.CBridgeMgdEnd.s_GetInstance(this);
+                    sm_BridgeMgdEnd.Init();
+                    sm_BridgeMgdEnd.InitFramework();
+                    sm_BridgeMgdEnd.LoadApps();
+
+                    CheckFirstUse();
+
+                    // Detached after success so setup runs once; if any step throws, the handler
+                    // stays attached and errors are swallowed.
+                    sm_cachedUiCtrApp.ControlledApplication.ApplicationInitialized -= new EventHandler<Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs>(ControlledApplication_ApplicationInitialized);
+                }
+                catch (System.Exception)
+                {
+ 
+                }
+            }
+        }
+
+        /// <summary>
+        /// Shows and activates the tab only on the first start for this data path, marked by an
+        /// empty flag file.
+        /// </summary>
+        void CheckFirstUse()
+        {
+            string currentaddinspace = sm_RvtUtils.GetCurrentAddinDataPath();
+            string filename = currentaddinspace + @"\PitAppsContainerStartedBefore.txt";
+            // If directory does not exist, create it
+            if (!Directory.Exists(currentaddinspace))
+            {
+                Directory.CreateDirectory(currentaddinspace);
+            }
+
+            // Test if file exist, so no other instance of Revit started PAC before
+            if (!File.Exists(filename))
+            {
+                // The tab may not exist, in which case only the flag file is written.
+                var pitTab = ComponentManager.Ribbon.FindTab(sm_cTabName);
+                if (pitTab != null)
+                {
+                    pitTab.IsActive = true;
+                    pitTab.IsVisible = true;
+                }
+
+                // "Create" the file
+                File.CreateText(filename).Dispose();
+
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the mapping index from scratch on each start from every file whose name starts
+        /// with "DigiModMapping".
+        /// </summary>
+        private void PatchMappingFiles()
+        {
+            try
+            {
+                // Copy configs to UserData
+                string userDataDir;
+                CopyStuff2UserData(out userDataDir);
+
+                // The file list is taken before the old index is deleted, so it may include the
+                // previous index; its name does not match the prefix, so it is ignored.
+                List<string> files = new List<string>(Directory.GetFiles(userDataDir));
+
+                if (Directory.Exists(userDataDir))
+                {
+                    string mergefilenamepath = userDataDir + @"\DigitalModel_Mappings.xml";
+                    if (File.Exists(mergefilenamepath))
+                    {
+                        // Deleted first so a failed merge leaves no stale index behind.
+                        File.Delete(mergefilenamepath);
+                    }
+
+                    XmlDocument mergefile = new XmlDocument();
+                    XmlElement newRoot = mergefile.CreateElement("DigitalModelMappings");
+
+                    foreach (string file in files)
+                    {
+                        string strfilename = Path.GetFileNameWithoutExtension(file);
+                        if (strfilename.StartsWith("DigiModMapping"))
+                        {
+
+                            XmlDocument doc = new XmlDocument();
+                            // Mapping files are read as Windows-1252 text, whatever their XML
+                            // declaration says.
+                            StreamReader sr = new StreamReader(file, System.Text.Encoding.GetEncoding(1252));
+                            string fileContents = sr.ReadToEnd();
+
+                            doc.LoadXml(fileContents);
+                            // A mapping file without a DigitalModelMapping element throws here and
+                            // aborts the whole merge, leaving no index.
+                            XmlElement root = (XmlElement)doc.SelectSingleNode("//DigitalModelMapping");
+                            // Missing attributes come back as empty strings and are copied as
+                            // such.
+                            string project = root.GetAttribute("project");
+                            string exrule = root.GetAttribute("exchange_ruleset");
+                            string dbinstance = root.GetAttribute("db_instance");
+
+                            XmlElement newElem = mergefile.CreateElement("Mapping");
+                            XmlAttribute attr = mergefile.CreateAttribute("project");
+                            attr.Value = project;
+                            XmlAttribute attr1 = mergefile.CreateAttribute("exchange_ruleset");
+                            attr1.Value = exrule;
+                            XmlAttribute attrmapfile = mergefile.CreateAttribute("mapping_file");
+                            // The full path to the source mapping file is recorded so readers can
+                            // open it directly.
+                            attrmapfile.Value = file;
+                            XmlAttribute attr2 = mergefile.CreateAttribute("db_instance");
+                            attr2.Value = dbinstance;
+                            newElem.Attributes.Append(attr);
+                            newElem.Attributes.Append(attr1);
+                            newElem.Attributes.Append(attrmapfile);
+                            newElem.Attributes.Append(attr2);
+                            newRoot.AppendChild(newElem);
+                        }
+                    }
+                    mergefile.AppendChild(newRoot);
+
+                    var sw = new StringWriter();
+                    var xw = new XmlTextWriter(sw);
+                    mergefile.WriteTo(xw);
+                    // The declaration is added by hand because the writer over a string would
+                    // otherwise state UTF-16.
+                    System.IO.File.WriteAllText(mergefilenamepath, "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + sw.ToString(), System.Text.Encoding.UTF8);
+
+                    PitSharedParameter.PitSharedParameterFileIsSet(sm_cachedUiApp);
+                 }
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// Copies config, data and resources from the shared data path to the user path; the out
+        /// value stays empty if anything fails before the data folder is set.
+        /// </summary>
+        private void CopyStuff2UserData(out string userDataDir)
+        {
+            userDataDir = String.Empty;
+            try
+            {
+                var aostr = sm_RvtUtils.GetDataPathFromRegistry();
+                var source = aostr + @"\" + @"Shared";
+                DirectoryInfo sourcedata = new DirectoryInfo(source);
+
+                DirectoryInfo targetdata = new DirectoryInfo(sm_RvtUtils.GetUserPathFromRegistry());
+
+                DirectoryInfo sourceconfig = new DirectoryInfo(sourcedata.FullName + @"\apps\PitAppISRevitInterface\config");
+                DirectoryInfo targetconfig = new DirectoryInfo(targetdata.FullName + @"\apps\PitAppISRevitInterface\config");
+
+                if (!targetconfig.Exists)
+                {
+                    targetconfig.Create();
+                }
+
+                if (sourceconfig.Exists)
+                {
+                    CopyOrUpdateFiles(sourceconfig, targetconfig);
+                }
+
+                DirectoryInfo sourcedatadata = new DirectoryInfo(sourcedata.FullName + @"\apps\PitAppISRevitInterface\data");
+                DirectoryInfo targetdatadata = new DirectoryInfo(targetdata.FullName + @"\apps\PitAppISRevitInterface\data");
+                if (!targetdatadata.Exists)
+                {
+                    targetdatadata.Create();
+                }
+
+                if (sourcedatadata.Exists)
+                {
+                    CopyOrUpdateFiles(sourcedatadata, targetdatadata);
+                }
+
+                // Set only after data has been copied, so an empty value means the merge has no
+                // folder to read.
+                userDataDir = targetdatadata.FullName;
+
+                DirectoryInfo sourceresources = new DirectoryInfo(sourcedata.FullName + @"\apps\PitAppISRevitInterface\resources");
+                DirectoryInfo targetresources = new DirectoryInfo(targetdata.FullName + @"\apps\PitAppISRevitInterface\resources");
+                if (!targetresources.Exists)
+                {
+                    targetresources.Create();
+                }
+
+                if (sourceresources.Exists)
+                {
+                    CopyOrUpdateFiles(sourceresources, targetresources);
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// Copies files the target lacks and overwrites those whose source is newer; never deletes,
+        /// and does not recurse into subfolders.
+        /// </summary>
+        private void CopyOrUpdateFiles(DirectoryInfo source, DirectoryInfo target)
+        {
+            if (!target.Exists)
+            {
+                target.Create();
+            }
+
+            foreach (FileInfo file1 in source.GetFiles())
+            {
+                FileInfo file2 = new FileInfo(target.FullName + Path.DirectorySeparatorChar + file1.Name);
+                if (!file2.Exists)
+                    file1.CopyTo(file2.FullName);
+                else
+                {
+
+                    DateTime f1stamp = file1.LastWriteTime;
+                    DateTime f2stamp = file2.LastWriteTime;
+                    // Compared by last write time only, so a newer user copy is kept even if its
+                    // contents differ.
+                    if (f1stamp > f2stamp)
+                    {
+                        file1.CopyTo(file2.FullName, true);
+                    }
+
+
+                }
+            }
+
+        }
+    }
+}
