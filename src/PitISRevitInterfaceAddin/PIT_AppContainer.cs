@@ -71,7 +71,7 @@ namespace PitISRevitInterfaceAddin
                 List<Assembly> assemblyList = new List<Assembly>();
                 assemblyList.AddRange(AppDomain.CurrentDomain.GetAssemblies());
 
-                thisAssembly = assemblyList.Find(a => a.Location.ToLower().Contains(dllname));
+                thisAssembly = assemblyList.Find(a => !a.IsDynamic && Path.GetFileName(a.Location).ToLower() == dllname);
                 
                 if (thisAssembly == null)
                 {
@@ -222,12 +222,12 @@ namespace PitISRevitInterfaceAddin
                     CheckFirstUse();
 
                     // Detached after success so setup runs once; if any step throws, the handler
-                    // stays attached and errors are swallowed.
+                    // stays attached and the error is shown.
                     sm_cachedUiCtrApp.ControlledApplication.ApplicationInitialized -= new EventHandler<Autodesk.Revit.DB.Events.ApplicationInitializedEventArgs>(ControlledApplication_ApplicationInitialized);
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
- 
+                    TaskDialog.Show(sm_cTabName, ex.ToString());
                 }
             }
         }
@@ -302,6 +302,7 @@ namespace PitISRevitInterfaceAddin
                             // declaration says.
                             StreamReader sr = new StreamReader(file, System.Text.Encoding.GetEncoding(1252));
                             string fileContents = sr.ReadToEnd();
+                            sr.Dispose();
 
                             doc.LoadXml(fileContents);
                             // A mapping file without a DigitalModelMapping element throws here and
@@ -343,9 +344,9 @@ namespace PitISRevitInterfaceAddin
                     PitSharedParameter.PitSharedParameterFileIsSet(sm_cachedUiApp);
                  }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                TaskDialog.Show(sm_cTabName, ex.ToString());
             }
         }
 

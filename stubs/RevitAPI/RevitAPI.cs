@@ -100,6 +100,15 @@ namespace Autodesk.Revit.UI
         public UIApplication(Application application) { Application = application; }
         public Application Application { get; }
     }
+
+    /// <summary>The host's message dialog; the stand-in prints it instead.</summary>
+    public static class TaskDialog
+    {
+        public static void Show(string title, string mainInstruction)
+        {
+            Console.WriteLine(title + ": " + mainInstruction);
+        }
+    }
 }
 
 namespace Autodesk.Revit.UI.Events

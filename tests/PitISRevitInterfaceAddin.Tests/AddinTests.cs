@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Xml;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
@@ -125,6 +127,15 @@ namespace PitISRevitInterfaceAddin.Tests
         }
 
         [Fact]
+        public void Initialization_ShowsTheErrorOfAFailingStep()
+        {
+            Start();
+            File.WriteAllText(AddinDir + "/resources/UILanguage_en.xml", "<UILanguageStrings>");
+            Start();
+            Assert.Contains("pit - FM: System.Xml.XmlException", m_bridgeOutput.ToString());
+        }
+
+        [Fact]
         public void Command_HandsItsCodeToTheBridge()
         {
             Start();
@@ -143,6 +154,7 @@ namespace PitISRevitInterfaceAddin.Tests
         [Fact]
         public void AssemblyResolver_FindsPitAssembliesOnly()
         {
+            AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("InMemory"), AssemblyBuilderAccess.Run);
             Assert.Equal("PitMgdNativeBridge", PIT_AppContainer.ResolveEventHandler_RevitUtilsMgd(
                 null, new ResolveEventArgs("PitMgdNativeBridge")).GetName().Name);
             Assert.Null(PIT_AppContainer.ResolveEventHandler_RevitUtilsMgd(null, new ResolveEventArgs("PitNoSuchAssembly")));
