@@ -75,11 +75,11 @@ namespace PitISRevitInterfaceAddin
 
         public Result Execute(ExternalCommandData _commandData, ref string _strMessage, ElementSet _elements)
         {
+            // The command data is pinned behind a handle so the native side can reach it for
+            // the length of the call.
+            GCHandle commandDataHandle = GCHandle.Alloc(_commandData);
             try
             {
-                // The command data is pinned behind a handle so the native side can reach it for
-                // the length of the call.
-                GCHandle commandDataHandle = GCHandle.Alloc(_commandData);
                 commandDataHandle.Target = _commandData;
 
                 PIT_AppContainer.sm_RvtUtils.SetActivatedUiElement(StrCommandCode);
@@ -95,10 +95,12 @@ namespace PitISRevitInterfaceAddin
 
                 return (bRes ? Result.Succeeded : Result.Failed);
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // Any exception, including a bridge that is not yet set up, is reported to the
-                // host as a plain failure with no message.
+                // host as a failure with the exception as its message.
+                commandDataHandle.Free();
+                _strMessage = e.ToString();
                 return Result.Failed;
             }
         }
