@@ -46,51 +46,48 @@ namespace PitISRevitInterfaceAddin
             
             // Resolver for assemblies the host cannot find on its own.
             var an = new AssemblyName(args.Name);
-            Assembly thisAssembly = null;
+            Assembly resolvedAssembly = null;
 
             try
             {
                 // The handler is detached while calling Assembly.Load, so a failing load cannot
                 // re-enter this method and recurse; it is attached again on both paths.
                 AppDomain.CurrentDomain.AssemblyResolve -= ResolveEventHandler_RevitUtilsMgd;
-                thisAssembly = Assembly.Load(an);
+                resolvedAssembly = Assembly.Load(an);
                 AppDomain.CurrentDomain.AssemblyResolve += ResolveEventHandler_RevitUtilsMgd;
             }
             catch (Exception)
             {
                 AppDomain.CurrentDomain.AssemblyResolve += ResolveEventHandler_RevitUtilsMgd;
-                thisAssembly = null;
+                resolvedAssembly = null;
             }
   
             // Only names containing "pit" get the fallback search, first among loaded assemblies
             // by file path, then in this add-in's own folder.
-            if (an.Name.ToLower().Contains("pit") && thisAssembly == null)
+            if (an.Name.ToLower().Contains("pit") && resolvedAssembly == null)
             {
                 string dllname = an.Name.ToLower() + ".dll";
 
-                List<Assembly> assemblyList = new List<Assembly>();
-                assemblyList.AddRange(AppDomain.CurrentDomain.GetAssemblies());
-
-                thisAssembly = assemblyList.Find(a => !a.IsDynamic && Path.GetFileName(a.Location).ToLower() == dllname);
+                resolvedAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => !a.IsDynamic && Path.GetFileName(a.Location).ToLower() == dllname);
                 
-                if (thisAssembly == null)
+                if (resolvedAssembly == null)
                 {
-                    string assdir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + dllname;
-                    if (File.Exists(assdir))
+                    string dllPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar + dllname;
+                    if (File.Exists(dllPath))
                     {
-                        thisAssembly = Assembly.LoadFile(assdir);
+                        resolvedAssembly = Assembly.LoadFile(dllPath);
                     }
                 }
             }
 
-            if (thisAssembly != null)
+            if (resolvedAssembly != null)
             {
                 // Referenced assemblies are loaded eagerly so later type lookups do not hit the
                 // resolver again.
-                LoadReferencedAssembly(thisAssembly);
+                LoadReferencedAssembly(resolvedAssembly);
             }
             
-            return thisAssembly;
+            return resolvedAssembly;
         }
 
         /// <summary>
