@@ -312,20 +312,20 @@ namespace PitISRevitInterfaceAddin
                             string dbinstance = root.GetAttribute("db_instance");
 
                             XmlElement newElem = mergefile.CreateElement("Mapping");
-                            XmlAttribute attr = mergefile.CreateAttribute("project");
-                            attr.Value = project;
-                            XmlAttribute attr1 = mergefile.CreateAttribute("exchange_ruleset");
-                            attr1.Value = exrule;
-                            XmlAttribute attrmapfile = mergefile.CreateAttribute("mapping_file");
+                            XmlAttribute projectAttr = mergefile.CreateAttribute("project");
+                            projectAttr.Value = project;
+                            XmlAttribute exchangeRulesetAttr = mergefile.CreateAttribute("exchange_ruleset");
+                            exchangeRulesetAttr.Value = exrule;
+                            XmlAttribute mappingFileAttr = mergefile.CreateAttribute("mapping_file");
                             // The full path to the source mapping file is recorded so readers can
                             // open it directly.
-                            attrmapfile.Value = file;
-                            XmlAttribute attr2 = mergefile.CreateAttribute("db_instance");
-                            attr2.Value = dbinstance;
-                            newElem.Attributes.Append(attr);
-                            newElem.Attributes.Append(attr1);
-                            newElem.Attributes.Append(attrmapfile);
-                            newElem.Attributes.Append(attr2);
+                            mappingFileAttr.Value = file;
+                            XmlAttribute dbInstanceAttr = mergefile.CreateAttribute("db_instance");
+                            dbInstanceAttr.Value = dbinstance;
+                            newElem.Attributes.Append(projectAttr);
+                            newElem.Attributes.Append(exchangeRulesetAttr);
+                            newElem.Attributes.Append(mappingFileAttr);
+                            newElem.Attributes.Append(dbInstanceAttr);
                             newRoot.AppendChild(newElem);
                         }
                     }
@@ -356,8 +356,8 @@ namespace PitISRevitInterfaceAddin
             userDataDir = String.Empty;
             try
             {
-                var aostr = sm_RvtUtils.GetDataPathFromRegistry();
-                var source = aostr + @"\" + @"Shared";
+                var dataPath = sm_RvtUtils.GetDataPathFromRegistry();
+                var source = dataPath + @"\Shared";
                 DirectoryInfo sourcedata = new DirectoryInfo(source);
 
                 DirectoryInfo targetdata = new DirectoryInfo(sm_RvtUtils.GetUserPathFromRegistry());
@@ -420,21 +420,19 @@ namespace PitISRevitInterfaceAddin
                 target.Create();
             }
 
-            foreach (FileInfo file1 in source.GetFiles())
+            foreach (FileInfo sourceFile in source.GetFiles())
             {
-                FileInfo file2 = new FileInfo(target.FullName + Path.DirectorySeparatorChar + file1.Name);
-                if (!file2.Exists)
-                    file1.CopyTo(file2.FullName);
+                FileInfo targetFile = new FileInfo(target.FullName + Path.DirectorySeparatorChar + sourceFile.Name);
+                if (!targetFile.Exists)
+                    sourceFile.CopyTo(targetFile.FullName);
                 else
                 {
 
-                    DateTime f1stamp = file1.LastWriteTime;
-                    DateTime f2stamp = file2.LastWriteTime;
                     // Compared by last write time only, so a newer user copy is kept even if its
                     // contents differ.
-                    if (f1stamp > f2stamp)
+                    if (sourceFile.LastWriteTime > targetFile.LastWriteTime)
                     {
-                        file1.CopyTo(file2.FullName, true);
+                        sourceFile.CopyTo(targetFile.FullName, true);
                     }
 
 
