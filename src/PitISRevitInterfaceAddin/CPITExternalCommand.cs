@@ -38,7 +38,6 @@ namespace PitISRevitInterfaceAddin
         /// </summary>
         private string ReadOwnCommandNameAttribute()
         {
-            string strCommandName = null;
             CPITCommandNameAttribute commandNameAttribute =
               GetType().GetCustomAttributes(
                 typeof(CPITCommandNameAttribute), true).
@@ -50,8 +49,7 @@ namespace PitISRevitInterfaceAddin
                 // no command will be executed if name of command is not set
                 return null;
             }
-            strCommandName = commandNameAttribute.CommandName;
-            return strCommandName;
+            return commandNameAttribute.CommandName;
         }
 
         /// <summary>
@@ -67,9 +65,7 @@ namespace PitISRevitInterfaceAddin
                 {
                     m_strCommandName = ReadOwnCommandNameAttribute();
                 }
-                string strCommandCode = sm_menuName + "." + sm_groupName + "." + m_strCommandName;
-
-                return strCommandCode;
+                return sm_menuName + "." + sm_groupName + "." + m_strCommandName;
             }
         }
 

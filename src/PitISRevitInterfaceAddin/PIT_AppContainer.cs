@@ -143,8 +143,6 @@ namespace PitISRevitInterfaceAddin
 
         public void sm_cachedUiCtrApp_DialogBoxShowing(Object sender, DialogBoxShowingEventArgs e)
         {
-                UIApplication uiapp = sender as UIApplication;
-
                 foreach (System.Windows.Window w in System.Windows.Application.Current.Windows)
                 {
                     string title = w.Title;
