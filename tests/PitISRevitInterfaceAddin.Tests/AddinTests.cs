@@ -27,7 +27,7 @@ namespace PitISRevitInterfaceAddin.Tests
         readonly string m_userPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly AddInId m_id = new AddInId(Guid.NewGuid());
         readonly Application m_session = new Application();
-        readonly StringWriter m_bridgeOutput = new StringWriter();
+        readonly StringWriter m_consoleOutput = new StringWriter();
         UIControlledApplication m_uiCtrApp;
 
         string AddinDir { get { return m_userPath + "/apps/PitAppISRevitInterface"; } }
@@ -41,7 +41,7 @@ namespace PitISRevitInterfaceAddin.Tests
                 key.SetValue("DataPath", AppDomain.CurrentDomain.BaseDirectory);
                 key.SetValue("UserPath", m_userPath);
             }
-            Console.SetOut(m_bridgeOutput);
+            Console.SetOut(m_consoleOutput);
         }
 
         public void Dispose()
@@ -132,7 +132,7 @@ namespace PitISRevitInterfaceAddin.Tests
             Start();
             File.WriteAllText(AddinDir + "/resources/UILanguage_en.xml", "<UILanguageStrings>");
             Start();
-            Assert.Contains("pit - FM: System.Xml.XmlException", m_bridgeOutput.ToString());
+            Assert.Contains("pit - FM: System.Xml.XmlException", m_consoleOutput.ToString());
         }
 
         [Fact]
@@ -140,7 +140,7 @@ namespace PitISRevitInterfaceAddin.Tests
         {
             Start();
             Assert.Equal(Result.Succeeded, Run(new ConnectCommand()));
-            Assert.Equal("pit - FM.Interface.Connect", m_bridgeOutput.ToString().Trim());
+            Assert.Equal("pit - FM.Interface.Connect", m_consoleOutput.ToString().Trim());
         }
 
         [Fact]
